@@ -1,0 +1,57 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+
+namespace CyneLor.Three.Data
+{
+	public class FontsData : JsonData
+	{
+		private const string TAG = "Selvovo.Data.Machine.FontsData";
+
+		public readonly Dictionary<string, List<FontData>> clothFonts;
+
+		public FontsData()
+		{
+			this.clothFonts = new Dictionary<string, List<FontData>>();
+		}
+
+
+		public FontsData(Dictionary<string, List<FontData>> clothFonts)
+		{
+			this.clothFonts = clothFonts;
+		}
+
+		public static FontsData Decode(string jstr)
+		{
+			if (CheckError(TAG, jstr))
+			{
+				return null;
+			}
+			try
+			{
+				JObject jobject = JObject.Parse(jstr);
+				var clothDecals = new Dictionary<string, List<FontData>>();
+				foreach (var j1 in jobject)
+				{
+					var decalDatas = new List<FontData>();
+					JArray jArray = JArray.Parse(j1.Value.ToString());
+					foreach (var j2 in jArray)
+					{
+						FontData decalData = FontData.Decode(j2.ToString());
+						if (decalData != null)
+						{
+							decalDatas.Add(decalData);
+						}
+					}
+					clothDecals.Add(j1.Key.ToString(), decalDatas);
+				}
+				return (new FontsData(clothDecals));
+			}
+			catch (Exception e)
+			{
+				ErrorLog(TAG, e);
+				return null;
+			}
+		}
+	}
+}
