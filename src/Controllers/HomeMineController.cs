@@ -8,8 +8,6 @@
  */
 using Karma;
 using Karma.Metadata;
-using RSG;
-using SimpleJSON;
 using CyneLor.Data;
 using CyneLor.Net;
 using CyneLor.Presenters;

@@ -7,10 +7,8 @@
  * whichever component and accessory data is present. The user's picks in the presenter come back
  * here and are turned into info objects for the 3D module.
  */
-using Gaia;
 using Karma;
 using Karma.Metadata;
-using NSUtilites;
 using CyneLor.Data;
 using CyneLor.Localization;
 using CyneLor.Net;
@@ -181,7 +179,7 @@ namespace CyneLor.Controllers
         /// </summary>
         public void OnChooseAccessoryType(AccessoryTypeModel type)
         {
-            // Also reached from the 3D module's ChangeSelectedMaterialPart message, not only from
+            // Also reached from the 3D module's PotentialAccessorySelected message, not only from
             // a click in the presenter.
             currentSelectedAccessoryType = type;
             presenter.FillAccessoryListView(type.accessories);
@@ -341,7 +339,7 @@ namespace CyneLor.Controllers
 
         public void OnThreeDModuleMessageEvent(MessageEvent.EventType eventType, string args)
         {
-            if (eventType == MessageEvent.EventType.ChangeSelectedMaterialPart)
+            if (eventType == MessageEvent.EventType.PotentialAccessorySelected)
             {
                 // args carries the accessory type number of the newly selected part, which is
                 // matched by exact string equality against AccessoryTypeModel.number.

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Karma;
 using Karma.Metadata;
 using CyneLor.Controllers;
-using nsULUnityMobilePlugin;
-using CyneLor.Utils;
 using CyneLor.Data;
 using LorneTor.AppMain;
 using UnityEngine;

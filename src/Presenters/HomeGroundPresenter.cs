@@ -11,7 +11,6 @@ using DG.Tweening;
 using Karma;
 using System.Collections.Generic;
 using CyneLor.Net;
-using CyneLor.IO;
 using CyneLor.Localization;
 using CyneLor;
 using System;

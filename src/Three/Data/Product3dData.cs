@@ -16,6 +16,15 @@ namespace CyneLor.Three.Data
 
 		public int lightType;
 		public int renderType;
+
+		/// <summary>
+		/// Values of renderType; any other value draws the product in several transparent layers.
+		/// </summary>
+		public static class RenderType
+		{
+			public const int Default = 0;
+		}
+
 		public Product3dData()
 		{
 			this.clothDatas = new Dictionary<string, ClothData>();

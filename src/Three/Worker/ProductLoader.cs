@@ -53,7 +53,7 @@ namespace CyneLor.Three.Worker
             }, () =>
             {
                 if (loadingEvents != null)
-                    loadingEvents(LoadingEvent.EventType.Error, LoadingEvent.ErrorCode.JsonFailed);
+                    loadingEvents.Invoke(LoadingEvent.EventType.Error, LoadingEvent.ErrorCode.JsonFailed);
             });
         }
 
@@ -78,7 +78,7 @@ namespace CyneLor.Three.Worker
             if (this.completedNumber >= meshesNumber)
             {
                 if (loadingEvents != null)
-                    loadingEvents(LoadingEvent.EventType.AllReady, LoadingEvent.ErrorCode.None);
+                    loadingEvents.Invoke(LoadingEvent.EventType.AllReady, LoadingEvent.ErrorCode.None);
             }
 
         }
@@ -91,7 +91,7 @@ namespace CyneLor.Three.Worker
             Product3dData.DecodeByUrl(productUrl, LoadProduct, () =>
             {
                 if (loadingEvents != null)
-                    loadingEvents(LoadingEvent.EventType.Error, LoadingEvent.ErrorCode.JsonFailed);
+                    loadingEvents.Invoke(LoadingEvent.EventType.Error, LoadingEvent.ErrorCode.JsonFailed);
             });
         }
 

@@ -1,0 +1,8 @@
+namespace CyneLor.Localization
+{
+    public enum Language
+    {
+        Chinese,
+        English,
+    }
+}
