@@ -35,7 +35,7 @@ namespace CyneLor.Three
         {
             Instance = this;
             threeDCamera.tag = "MainCamera";
-            threeDCamera.transform.localPosition = new Vector3(0, 0, -0.25f);
+            threeDCamera.transform.localPosition = new Vector3(0, 0, -0.5f);
             productLoader.threeD = this;
             productLoader.loadingEvents = LoadingEvents;
             productParent.productManager = productLoader;

@@ -5,10 +5,10 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum RenderTextureFormat { Default = 7 }
+    public enum RenderTextureReadWrite { Default = 0, Linear = 1 }
 
     public class Texture : Object
     {

@@ -108,7 +108,6 @@ namespace UnityEngine.Networking
             finally
             {
                 handler?.End(sink, failed);
-                Interlocked.MemoryBarrier();
                 operation.isDone = true;
             }
         }
