@@ -446,6 +446,9 @@ namespace CyneLor.Three.Worker
                 interactionEvents?.Invoke(InteractionEvent.EventType.Error, InteractionEvent.ErrorCode.NoSelectedMaterial);
                 return;
             }
+            // The textures arrive later and go to the parts selected now, not to a later selection.
+            var fabricMaterials = new List<Material>(selectMaterials);
+            var fabricMaterialDatas = new List<MaterialData>(selectMaterialDatas);
             if(thumb!=null) // 放大图
             {
                 for (int i = 0; i < selectMaterials.Count; i++)
@@ -464,11 +467,11 @@ namespace CyneLor.Three.Worker
                     return;
                 }
 
-                for (int i = 0; i < selectMaterials.Count; i++)
+                for (int i = 0; i < fabricMaterials.Count; i++)
                 {
-                    selectMaterials[i].mainTexture = texture;
-                    selectMaterials[i].color = new Color(1, 1, 1); 
-                    selectMaterials[i].SetTextureScale("_MainTex", new Vector2(selectMaterialDatas[i].realuv.x / width, selectMaterialDatas[i].realuv.y / height));
+                    fabricMaterials[i].mainTexture = texture;
+                    fabricMaterials[i].color = new Color(1, 1, 1); 
+                    fabricMaterials[i].SetTextureScale("_MainTex", new Vector2(fabricMaterialDatas[i].realuv.x / width, fabricMaterialDatas[i].realuv.y / height));
                 }
                 interactionEvents?.Invoke(InteractionEvent.EventType.FabricColorChanged, InteractionEvent.ErrorCode.None);
             }, 3);
@@ -486,10 +489,10 @@ namespace CyneLor.Three.Worker
                         return;
                     }
 
-                    for (int i = 0; i < selectMaterials.Count; i++)
+                    for (int i = 0; i < fabricMaterials.Count; i++)
                     {
-                        selectMaterials[i].EnableKeyword("_NORMALMAP");
-                        selectMaterials[i].SetTexture("_BumpMap", texture); 
+                        fabricMaterials[i].EnableKeyword("_NORMALMAP");
+                        fabricMaterials[i].SetTexture("_BumpMap", texture); 
                     }
                     interactionEvents?.Invoke(InteractionEvent.EventType.FabricNormalChanged, InteractionEvent.ErrorCode.None);
                 },3);

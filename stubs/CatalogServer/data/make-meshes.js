@@ -23,7 +23,7 @@ const MESHES = {
   'sleeve-523': [{ name: 'cap sleeve', color: [0.8, 0.7, 0.7], uv: [10, 15], boxes: [[0.45, 0.55, 0.25, 0.4, -0.12, 0.12], [-0.55, -0.45, 0.25, 0.4, -0.12, 0.12]] }],
 };
 
-// Six quads per box, triangles clockwise seen from outside (Unity's front faces), with normals and uvs.
+// Six quads per box, with normals and uvs.
 function addBox(m, b) {
   for (let axis = 0; axis < 3; axis++) {
     for (let side = 0; side < 2; side++) {
@@ -35,8 +35,8 @@ function addBox(m, b) {
         p[axis] = b[axis * 2 + side]; p[u] = b[u * 2 + a]; p[v] = b[v * 2 + c];
         m.pos.push(...p); m.nrm.push(...normal); m.uv.push(a, c);
       });
-      // (u x v) points along +axis, so this order is clockwise seen from the + side.
-      m.idx.push(...(side ? [0, 2, 1, 0, 3, 2] : [0, 1, 2, 0, 2, 3]).map(i => base + i));
+      // (u x v) points along +axis: Unity's front faces, whose cross product points outwards.
+      m.idx.push(...(side ? [0, 1, 2, 0, 2, 3] : [0, 2, 1, 0, 3, 2]).map(i => base + i));
     }
   }
 }

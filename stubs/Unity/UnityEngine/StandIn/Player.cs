@@ -293,6 +293,8 @@ namespace UnityEngine.StandIn
                     case Text t: parts.Add("text " + Quote(t.text)); break;
                     case InputField f: parts.Add("input " + Quote(f.text)); break;
                     case Button b: parts.Add(b.interactable ? "button" : "button (not interactable)"); break;
+                    case LlockhamIndustries.Decals.ProjectionRenderer d:
+                        parts.Add(FormattableString.Invariant($"decal {d.transform.localScale.x:0.####}x{d.transform.localScale.y:0.####}")); break;
                     case Image i: parts.Add("image " + (i.sprite != null ? Size(i.sprite.rect.width, i.sprite.rect.height) : "none")); break;
                     case Renderer r:
                         foreach (var m in r.sharedMaterials)
