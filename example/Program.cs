@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 
-public static class Program
+public static class ExampleHost
 {
     public static App BuildScene(string startPage)
     {
