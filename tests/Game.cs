@@ -88,6 +88,12 @@ public static class Game
         return Enumerable.Range(0, canvas.childCount).Select(canvas.GetChild).Where(c => c.gameObject.activeSelf).Select(c => c.name).Single();
     }
 
+    /// <summary>The parameters the router handed to the ProductDetail page now shown.</summary>
+    public static Dictionary<string, object> DetailRequest()
+    {
+        return Get<CyneLor.Presenters.ProductDetailPresenter>("/App/RootCanvas/ProductDetail").container.Resolve<Karma.IRequest>().parameters;
+    }
+
     public static void Login()
     {
         Start("Login");
