@@ -130,7 +130,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         /// <summary>Megabytes of graphics memory: none, as nothing is drawn.</summary>
-        public static int graphicsMemorySize => 0;
+        public static int graphicsMemorySize => 2048;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
     }
 
