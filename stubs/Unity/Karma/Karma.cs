@@ -82,11 +82,6 @@ namespace Karma
             container.BindInstance<IRouter>(this);
         }
 
-        public MVCPresenter CurrentPresenter
-        {
-            get { return currentPresenter; }
-        }
-
         public void GoTo(string url, Dictionary<string, object> parameters = null, string layout = null, Action onDone = null, bool saveInHistory = true)
         {
             var type = FindPresenterType(url);
