@@ -40,7 +40,6 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public bool activeSelf { get => active; internal set => active = value; }
         public bool activeInHierarchy => active && !destroyed && (transform.parent != null ? transform.parent.gameObject.activeInHierarchy : !isAsset);
@@ -66,9 +65,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Walk(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
@@ -144,15 +141,11 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
 
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -223,10 +216,6 @@ namespace UnityEngine
             }
             return Player.Start(new Coroutine(this, routine));
         }
-
-        public void StopCoroutine(Coroutine routine) => Player.StopCoroutines(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => Player.StopCoroutines(this, c => c.routine == routine);
-        public void StopAllCoroutines() => Player.StopCoroutines(this, null);
     }
 
     public class YieldInstruction { }

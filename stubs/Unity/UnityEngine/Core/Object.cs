@@ -32,7 +32,6 @@ namespace UnityEngine
 
         /// <summary>Removes the object at the end of the frame, or that many seconds later.</summary>
         public static void Destroy(Object obj, float t = 0) { if (!IsNull(obj)) Player.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Player.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 
         /// <summary>The copy Instantiate makes of an object that is neither a GameObject nor a Component.</summary>
@@ -58,7 +57,7 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component c) CopySerialized(c, pair.Value, map, 0);
             clone.transform.Attach(parent);
-            Player.Activate(clone);
+            Player.SyncTree(clone);
             return (T)map[original];
         }
 

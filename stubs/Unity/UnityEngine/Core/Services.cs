@@ -129,7 +129,7 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        /// <summary>Megabytes of graphics memory: none, as nothing is drawn.</summary>
+        /// <summary>Megabytes of graphics memory, as a typical device reports.</summary>
         public static int graphicsMemorySize => 2048;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20);
     }

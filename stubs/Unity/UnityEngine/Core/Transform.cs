@@ -48,12 +48,10 @@ namespace UnityEngine
             set => m_LocalRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform == null ? m_LocalScale : Vector3.Scale(parentTransform.lossyScale, m_LocalScale);
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -104,20 +102,10 @@ namespace UnityEngine
             return t;
         }
 
-        List<Transform> Siblings => parentTransform != null ? parentTransform.children : null;
-        public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? Player.roots.IndexOf(gameObject);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetSiblingIndex(int index)
+        public void SetAsLastSibling()
         {
-            if (Siblings is List<Transform> s) Move(s, this, index);
-            else Move(Player.roots, gameObject, index);
-        }
-
-        static void Move<T>(List<T> list, T item, int index)
-        {
-            if (!list.Remove(item)) return;
-            list.Insert(Mathf.Clamp(index, 0, list.Count), item);
+            if (parentTransform != null) { parentTransform.children.Remove(this); parentTransform.children.Add(this); }
+            else if (Player.roots.Remove(gameObject)) Player.roots.Add(gameObject);
         }
     }
 
@@ -126,8 +114,6 @@ namespace UnityEngine
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
         [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
 
         internal RectTransform() { }

@@ -45,7 +45,6 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInt(string name, int value) => properties[name] = (float)value;
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out var t) ? t as Texture : null;
@@ -54,7 +53,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         /// <summary>Takes over the other material's properties and keywords.</summary>
         public void CopyPropertiesFromMaterial(Material mat)

@@ -29,8 +29,8 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public string url { get; set; }
-        public string method { get; set; }
+        public string url { get; }
+        public string method { get; }
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
@@ -38,7 +38,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => !isNetworkError && responseCode >= 400;
-        public bool isDone => operation != null && operation.isDone;
 
         public static UnityWebRequest Post(string url, List<IMultipartFormSection> multipartFormSections)
         {

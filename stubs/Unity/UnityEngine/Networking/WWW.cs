@@ -2,28 +2,23 @@
 // file:// URLs only, read at once, so the yield ends on the next poll.
 using System;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         Texture2D decoded;
 
         public WWW(string url)
         {
-            this.url = url;
             // "file:///" + an absolute path gives extra slashes; one leading slash stays.
             string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? "/" + url.Substring(7).TrimStart('/') : url;
             try { bytes = File.ReadAllBytes(path); }
             catch (Exception e) { error = e.Message; }
         }
 
-        public string url { get; }
         public byte[] bytes { get; } = Array.Empty<byte>();
         public string error { get; }
-        public string text => Encoding.UTF8.GetString(bytes);
-        public bool isDone => true;
         public override bool keepWaiting => false;
 
         /// <summary>The bytes decoded as an image; an 8x8 texture when they are none.</summary>
@@ -39,7 +34,5 @@ namespace UnityEngine
                 return decoded;
             }
         }
-
-        public void Dispose() { }
     }
 }

@@ -25,23 +25,8 @@ namespace UnityEngine
             set { subMeshes = new List<int[]> { (int[])value.Clone() }; RecalculateBounds(); }
         }
 
-        public int subMeshCount
-        {
-            get => subMeshes.Count;
-            set
-            {
-                while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1);
-                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
-            }
-        }
+        public int subMeshCount => subMeshes.Count;
 
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            subMeshes[submesh] = (int[])triangles.Clone();
-            RecalculateBounds();
-        }
-
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
         public uint GetIndexStart(int submesh) => (uint)subMeshes.Take(submesh).Sum(t => t.Length);
         public uint GetIndexCount(int submesh) => (uint)subMeshes[submesh].Length;
 

@@ -10,25 +10,15 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         Mesh mesh;
-        bool meshSet;
 
-        /// <summary>Unless set, the mesh of the GameObject's MeshFilter.</summary>
-        public Mesh sharedMesh
-        {
-            get
-            {
-                if (!meshSet) { meshSet = true; mesh = GetComponent<MeshFilter>()?.sharedMesh; }
-                return mesh;
-            }
-            set { meshSet = true; mesh = value; }
-        }
+        /// <summary>The mesh of the GameObject's MeshFilter, taken on first use.</summary>
+        public Mesh sharedMesh => mesh ??= GetComponent<MeshFilter>()?.sharedMesh;
     }
 
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
 
         /// <summary>The first enabled camera on an active GameObject tagged "MainCamera".</summary>
         public static Camera main
@@ -63,7 +53,6 @@ namespace UnityEngine
 
         public Vector3 origin { get; set; }
         public Vector3 direction { get => dir; set => dir = value.normalized; }
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
     }
 
     public struct RaycastHit
@@ -80,7 +69,7 @@ namespace UnityEngine
     public static class Physics
     {
         /// <summary>The nearest hit on a front face of an active, enabled MeshCollider.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default;
             bool found = false;
@@ -109,7 +98,7 @@ namespace UnityEngine
                         float v = Vector3.Dot(d, q) / det;
                         if (v < 0f || u + v > 1f) continue;
                         float t = Vector3.Dot(e2, q) / det;
-                        if (t < 0f || t > maxDistance || (found && t >= hitInfo.distance)) continue;
+                        if (t < 0f || (found && t >= hitInfo.distance)) continue;
                         found = true;
                         hitInfo = new RaycastHit
                         {

@@ -11,7 +11,6 @@ namespace UnityEngine
         readonly HashSet<Material> instances = new HashSet<Material>();
 
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial => assigned.Length > 0 ? assigned[0] : null;
         public Material[] sharedMaterials { get => (Material[])assigned.Clone(); set => assigned = (Material[])value.Clone(); }
 
         public Material[] materials

@@ -150,8 +150,6 @@ namespace UnityEngine.StandIn
             foreach (var b in GameObject.Walk(g).SelectMany(x => x.components.OfType<MonoBehaviour>()).ToList()) b.Sync();
         }
 
-        internal static void Activate(GameObject clone) => SyncTree(clone);
-
         internal static Coroutine Start(Coroutine c)
         {
             coroutines.Add(c);
