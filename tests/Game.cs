@@ -94,12 +94,13 @@ public static class Game
         return Get<CyneLor.Presenters.ProductDetailPresenter>("/App/RootCanvas/ProductDetail").container.Resolve<Karma.IRequest>().parameters;
     }
 
-    public static void Login()
+    public static LorneTor.AppMain.App Login()
     {
-        Start("Login");
+        var app = Start("Login");
         Do("type Login/username demo");
         Do("type Login/password demo123");
         Click("Login/login");
         Assert.Equal("HomeGround", Page());
+        return app;
     }
 }

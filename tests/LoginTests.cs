@@ -24,11 +24,7 @@ public class LoginTests
     [Fact]
     public void LoginStoresBothTokensSetsTheHeaderAndOpensHomeGround()
     {
-        var tokens = Start("Login").container.Resolve<AccessTokenService>();
-        Do("type Login/username demo");
-        Do("type Login/password demo123");
-        Click("Login/login");
-        Assert.Equal("HomeGround", Page());
+        var tokens = Login().container.Resolve<AccessTokenService>();
         Assert.NotEmpty(tokens.accessToken);
         Assert.NotEmpty(tokens.refreshToken);
         Assert.NotEqual(tokens.accessToken, tokens.refreshToken);

@@ -27,8 +27,6 @@ namespace CyneLor.Three
 
         public int isOpen { get; private set; }
 
-        public bool isCameraForOIT { get; private set; }
-
         private ProductLoader productLoader = new ProductLoader();
 
         void Awake()
@@ -59,7 +57,6 @@ namespace CyneLor.Three
         public void SetCameraForOIT()
         {
             Logger.debug(TAG, "camera set for order-independent transparency");
-            isCameraForOIT = true;
         }
 
         public void LoadProductById(string productId)

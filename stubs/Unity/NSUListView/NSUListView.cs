@@ -86,7 +86,7 @@ namespace NSUListView
         private void Refresh()
         {
             shownPosition = content.anchoredPosition;
-            int start = lstData.Count == 0 ? 0 : GetStartIndex();
+            int start = GetStartIndex();
             currentShowItemNum = Mathf.Max(0, Mathf.Min(GetMaxShowItemNum(), lstData.Count - start));
             for (int i = 0; i < currentShowItemNum; i++)
             {
