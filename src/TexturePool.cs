@@ -54,7 +54,7 @@ namespace CyneLor
                 {
                     if (!askedSequenceEnumerator.MoveNext())
                     {
-                        return;
+                        break;
                     }
                     string frontKey = askedSequenceEnumerator.Current;
                     pendingRemove.Add(frontKey);

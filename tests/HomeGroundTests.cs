@@ -18,6 +18,10 @@ public class HomeGroundTests
         Assert.Equal(new[] { "Baby Romper", "USD18.50", "Fleece Hoodie", "CNY88.00" }, Texts(Series + "item2"));
         Assert.False(Shown(Series + "item3"));
         Assert.All(Find("HomeGround/seriesListView").GetComponentsInChildren<Image>(), i => Assert.NotNull(i.sprite));
+        var series = Get<CyneLor.Presenters.SeriesListItemView>(Series + "item2");
+        series.SetData(new CyneLor.Data.SeriesItem(new CyneLor.Data.SeriesDTO.Item { products = new(), thumb = "http://odm.catalog.example/files/img/none.png" }));
+        Settle();
+        Assert.True(series.headerImage.sprite == null, "a reused series cell keeps the last series' image");
 
         var banners = Children("HomeGround/indexThumbsCarousel").Where(c => c.name != "itemPrefab").ToList();
         Assert.Equal(3, banners.Count);

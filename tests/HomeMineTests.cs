@@ -22,6 +22,13 @@ public class HomeMineTests
         Assert.Equal("Linden Knitwear", Text("HomeMine/currentSelectedSupplierName"));
         Assert.Equal(new[] { "Cable Knit Cardigan", "USD42.00", "Ribbed Pullover", "USD39.00", "Wool Coat", "USD96.00", "Baby Romper", "USD18.50" }, Texts(Products));
         Assert.Equal(new[] { "All", "Women", "Men", "Kids" }, Texts(Types.TrimEnd('/')));
+        var styleTypes = Get<NSUListView.USimpleListView>("HomeMine/styleTypeListView");
+        styleTypes.layout = NSUListView.Layout.Horizontal;
+        styleTypes.alignment = NSUListView.Alignment.Top;
+        Assert.True(styleTypes.GetItemAnchorPos(0).y > 0, "a top-aligned horizontal item sits below the middle");
+        styleTypes.alignment = NSUListView.Alignment.Bottom;
+        Assert.True(styleTypes.GetItemAnchorPos(0).y < 0, "a bottom-aligned horizontal item sits above the middle");
+        styleTypes.layout = NSUListView.Layout.Vertical;
         Click("HomeMine/currentSelectedSupplierButton");
         Click("HomeMine/supplierListView/content/item1/button");
         Assert.Equal("Harbour Textiles", Text("HomeMine/currentSelectedSupplierName"));

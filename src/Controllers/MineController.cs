@@ -49,8 +49,7 @@ namespace CyneLor.Controllers
             Logger.debug(TAG, "get UserInfo success.");
             userInfoModel = data;
 
-            // The name label is filled from the introduction field.
-            this.presenter.name.text = data.introduction;
+            this.presenter.name.text = data.name;
             this.presenter.telephone.text = data.telephone;
             this.presenter.email.text = data.email;
             this.presenter.category.text = data.category;

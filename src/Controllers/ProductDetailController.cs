@@ -90,7 +90,7 @@ namespace CyneLor.Controllers
         /// <summary>
         /// 从IRequest中解析数据
         /// </summary>
-        private void ExtractParametersFromIRequest()
+        private bool ExtractParametersFromIRequest()
         {
             var request = presenter.container.Resolve<IRequest>();
             var ps = request.parameters;
@@ -107,6 +107,7 @@ namespace CyneLor.Controllers
             {
                 Logger.error(TAG, "missing parameter: product_id");
                 presenter.router.Back();
+                return false;
             }
 
             object isOpenObj = null;
@@ -114,6 +115,7 @@ namespace CyneLor.Controllers
             {
                 this.isOpen = (int)isOpenObj;
             }
+            return true;
         }
 
         /// <summary>
@@ -125,7 +127,10 @@ namespace CyneLor.Controllers
 
             this.accessTokenService = this.presenter.container.Resolve<AccessTokenService>();
 
-            ExtractParametersFromIRequest();
+            if (!ExtractParametersFromIRequest())
+            {
+                return;
+            }
 
             // The token and isOpen are set on the 3D module before LoadProductById, so the load
             // starts with both in place.

@@ -47,6 +47,7 @@ namespace CyneLor.Data
         private const string TAG = "CyneLor.Data.UserInfoModel";
 
         public string avatarPath;
+        public string name;
         public string introduction;
         public string email;
         public string telephone;
@@ -55,6 +56,7 @@ namespace CyneLor.Data
         public UserInfoModel(UserInfoDTO data)
         {
             avatarPath = data.data.avatarPath;
+            name = data.data.name;
             introduction = data.data.introduction;
             email = data.data.email;
             telephone = data.data.tel;

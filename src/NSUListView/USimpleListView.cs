@@ -112,10 +112,10 @@ namespace NSUListView
                     case Alignment.Top:
                         // Moves the item's top edge flush with the content's top; with no match on
                         // alignment it stays centred on the cross axis.
-                        pos1.y = -(contentSize.y - itemSize.y) / 2;
+                        pos1.y = (contentSize.y - itemSize.y) / 2;
                         break;
                     case Alignment.Bottom:
-                        pos1.y = (contentSize.y - itemSize.y) / 2;
+                        pos1.y = -(contentSize.y - itemSize.y) / 2;
                         break;
                     default:
                         break;

@@ -170,9 +170,10 @@ namespace CyneLor.Net
                     {
                         actionResult(www.bytes);
                     }
+                    www.Dispose();
                 }
             }
-            else
+            else if (actionResult != null)
             {
                 actionResult(null);
             }
@@ -231,19 +232,22 @@ namespace CyneLor.Net
                 yield return www;
                 if (actionResult != null)
                 {
-                    if (netError != null || www.error != null || (www.texture.width == 8 && www.texture.height == 8))
+                    Texture2D texture = www.texture;
+                    if (netError != null || www.error != null || (texture.width == 8 && texture.height == 8))
                     {
-                        Logger.error(TAG, "Get texture from url: {0} with local error: {1}, texture width: {2} and height: {3} and file: {4} will be deleted.", url, www.error, www.texture.width, www.texture.height, downloadFilePathAndName);
+                        Logger.error(TAG, "Get texture from url: {0} with local error: {1}, texture width: {2} and height: {3} and file: {4} will be deleted.", url, www.error, texture.width, texture.height, downloadFilePathAndName);
+                        GameObject.Destroy(texture);
                         File.Delete(downloadFilePathAndName);
                         actionResult(null);
                     }
                     else
                     {
-                        actionResult(www.texture);
+                        actionResult(texture);
                     }
                 }
+                www.Dispose();
             }
-            else
+            else if (actionResult != null)
             {
                 actionResult(null);
             }

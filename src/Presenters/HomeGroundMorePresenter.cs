@@ -66,7 +66,7 @@ namespace CyneLor.Presenters
             float totalHeight = GameObject.Find ("/App/RootCanvas").GetComponent<RectTransform> ().sizeDelta.y;
 
             var parentRect = rect.parent.GetComponent<RectTransform> ();
-            totalHeight += parentRect.rect.height;
+            totalHeight -= parentRect.rect.height;
 
             rect.SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical, totalHeight);
         }

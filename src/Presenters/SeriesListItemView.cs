@@ -20,6 +20,7 @@ namespace CyneLor.Presenters
         public override void SetData (object data)
         {
             _counter++;
+            headerImage.sprite = null;
 
             SeriesItem item = (SeriesItem)data;
 

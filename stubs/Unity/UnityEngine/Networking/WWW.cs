@@ -5,9 +5,8 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
-        Texture2D decoded;
 
         public WWW(string url)
         {
@@ -21,18 +20,18 @@ namespace UnityEngine
         public string error { get; }
         public override bool keepWaiting => false;
 
-        /// <summary>The bytes decoded as an image; an 8x8 texture when they are none.</summary>
+        /// <summary>The bytes decoded as an image, a new texture on every read as in Unity; an 8x8
+        /// texture when they are none.</summary>
         public Texture2D texture
         {
             get
             {
-                if (decoded == null)
-                {
-                    decoded = new Texture2D(2, 2);
-                    decoded.LoadImage(bytes);
-                }
+                var decoded = new Texture2D(2, 2);
+                decoded.LoadImage(bytes);
                 return decoded;
             }
         }
+
+        public void Dispose() { }
     }
 }
