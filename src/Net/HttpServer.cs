@@ -289,7 +289,7 @@ namespace CyneLor.Net
             }
         }
 
-        public IEnumerator _PostText(string serverURL, List<IMultipartFormSection> lstformData, System.Action<string> actionResult, int resendInterval = 0)
+        public IEnumerator _PostText(string serverURL, List<IMultipartFormSection> lstformData, System.Action<string> actionResult, int resendInterval = 0, bool needToken = true)
         {
             string result = null;
             int sendCount = 0;
@@ -304,7 +304,7 @@ namespace CyneLor.Net
 
                 using (UnityWebRequest uwr = UnityWebRequest.Post(serverURL, lstformData))
                 {
-                    bool haveSetAuthorizationHeader = SetAuthorizationHeader(uwr);
+                    bool haveSetAuthorizationHeader = needToken && SetAuthorizationHeader(uwr);
 
                     SetUserLanguageCookie(uwr);
 

@@ -53,7 +53,7 @@ namespace CyneLor.Net
 
         public override IEnumerator Run()
         {
-            return _PostText(url, formData, CallBack, resendInterval);
+            return _PostText(url, formData, CallBack, resendInterval, needToken);
         }
 
 
