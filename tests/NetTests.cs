@@ -262,5 +262,19 @@ public class ThreeNetTests
         pool.GetTexture("a");
         pool.AddTexture("c", new Texture2D(8192, 8192));
         Assert.Equal(new[] { true, false, true }, new[] { "a", "b", "c" }.Select(pool.HasTexture));
+        pool.AddTexture("d", new Texture2D(500, 500)); // 2.23 MB, which takes the total past 1200
+        Assert.Equal(new[] { false, true, true }, new[] { "a", "c", "d" }.Select(pool.HasTexture));
+    }
+
+    [Fact]
+    public void DownloadFileWithoutACallbackLetsALaterRequestForTheUrlStart()
+    {
+        Player.Reset();
+        NewThreeD();
+        string url = Api + "files/mesh/706/cloth.bin", file = Path.Combine(Application.persistentDataPath, "three-cloth.bin");
+        File.Delete(file);
+        M.DownloadFile(url, file);
+        Game.Settle();
+        Assert.NotNull(Await<byte[]>(cb => M.DownloadFile(url, file, cb)));
     }
 }

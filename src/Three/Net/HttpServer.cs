@@ -120,12 +120,12 @@ namespace CyneLor.Three.Net
                     {
                         actionResult(www.bytes);
                     }
-
+                    www.Dispose();
                 }
             }
             else
             {
-                actionResult(null);
+                actionResult?.Invoke(null);
             }
         }
 
@@ -176,22 +176,25 @@ namespace CyneLor.Three.Net
 
                 if (actionResult != null)
                 {
-                    if (netError != null || www.error != null || (www.texture.width == 8 && www.texture.height == 8))
+                    Texture2D texture = www.texture;
+                    if (netError != null || www.error != null || (texture.width == 8 && texture.height == 8))
                     {
                         Logger.error(TAG, "Get texture from url: {0} with local error: {1}, texture width: {2} and height: {3} and file: {4} will be deleted.", url,
-                            www.error, www.texture.width,www.texture.height,downloadFilePathAndName);
+                            www.error, texture.width,texture.height,downloadFilePathAndName);
                         File.Delete(downloadFilePathAndName);
+                        UnityEngine.Object.Destroy(texture);
                         actionResult(null);
                     }
                     else
                     {
-                        actionResult(www.texture);
+                        actionResult(texture);
                     }
                 }
+                www.Dispose();
             }
             else
             {
-                actionResult(null);
+                actionResult?.Invoke(null);
             }
         }
 
@@ -216,7 +219,7 @@ namespace CyneLor.Three.Net
             return localPath + uri.Segments[uri.Segments.Length - 1];
         }
 
-        public IEnumerator _PostText(string serverURL, List<IMultipartFormSection> lstformData, Action<string> actionResult, int resendInterval = 0)
+        public IEnumerator _PostText(string serverURL, List<IMultipartFormSection> lstformData, Action<string> actionResult, int resendInterval = 0, bool needToken = true)
         {
             string result = null;
             int sendCount = 0;
@@ -228,7 +231,7 @@ namespace CyneLor.Three.Net
                 Logger.debug(TAG, "Post text from url: {0} for the {1}th time.", serverURL, sendCount);
                 using (UnityWebRequest uwr = UnityWebRequest.Post(serverURL, lstformData))
                 {
-                    if (ThreeD.Instance.accessToken.Length > 0)
+                    if (needToken && ThreeD.Instance.accessToken.Length > 0)
                     {
                         uwr.SetRequestHeader("Authorization", "Bearer " + ThreeD.Instance.accessToken);
                     }

@@ -63,7 +63,7 @@ namespace CyneLor.Three.Net
                 nowDownloadFileHttpServers.Add(url, actionResult);
                 Action<byte[]> func = (byte[] data) =>
                 {
-                    nowDownloadFileHttpServers[url](data);
+                    nowDownloadFileHttpServers[url]?.Invoke(data);
                     nowDownloadFileHttpServers.Remove(url);
                 };
                 StartCoroutine(httpServer._DownloadFile(url, downloadFilePathAndName, func, resendInterval));

@@ -50,7 +50,7 @@ namespace CyneLor.Three.Net
         private string url;
         private List<IMultipartFormSection> formData;
         private int resendInterval;
-        /// <param name="_needToken">部分接口需要在url里添加assetToken查询字符 会直接被抛弃 true=自动补上 false=不补上</param>
+        /// <param name="_needToken">true sends the module's access token with the post, false leaves it out</param>
         public HttpPostTextTask(string _url, List<IMultipartFormSection> _formData, Action<string> _callBack, bool _needToken = true, int _resendInterval = 0)
         {
             url = _url;
@@ -59,7 +59,7 @@ namespace CyneLor.Three.Net
             needToken = _needToken;
             resendInterval = _resendInterval;
         }
-        public override IEnumerator Run() => _PostText(url, formData, CallBack, resendInterval);
+        public override IEnumerator Run() => _PostText(url, formData, CallBack, resendInterval, needToken);
     }
     
     public class HttpFileTask : HttpTask

@@ -42,9 +42,8 @@ namespace CyneLor.Three.Net
         /// </summary>
         public void AddTexture(string url, Texture2D texture)
         {
-            // The integer division runs before the float factor. A 2048x2048 texture gives 16 MB,
-            // times 2.34 is 37.44, while anything under 1 MB of RGBA data counts as 0.
-            float curSize = (texture.width * texture.height * 4 / 1024 / 1024) * 2.34f;
+            // A 2048x2048 texture gives 16 MB of RGBA data, times 2.34 is 37.44.
+            float curSize = (texture.width * texture.height * 4 / 1024f / 1024f) * 2.34f;
             Resources.UnloadUnusedAssets();
             if (askedSequence.Count > 0)
             {
@@ -65,7 +64,7 @@ namespace CyneLor.Three.Net
                     }
                     else
                     {
-                        return;
+                        break;
                     }
                 }
                 // Keys leave the list only after the loop, because removing them while the

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         Texture2D decoded;
 
@@ -20,6 +20,7 @@ namespace UnityEngine
         public byte[] bytes { get; } = Array.Empty<byte>();
         public string error { get; }
         public override bool keepWaiting => false;
+        public void Dispose() { }
 
         /// <summary>The bytes decoded as an image; an 8x8 texture when they are none.</summary>
         public Texture2D texture
