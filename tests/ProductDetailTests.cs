@@ -1,4 +1,6 @@
 using CyneLor.Three;
+using CyneLor.Three.Data;
+using CyneLor.Three.Worker;
 using LlockhamIndustries.Decals;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -133,6 +135,23 @@ public class ProductDetailTests
     }
 
     [Fact]
+    public void ColoursGivenToTheSelectionStayWhenAnotherPartIsTappedAndTheTextureReachesItsParts()
+    {
+        Open(706);
+        Do(TapBody);
+        Do("wait 0.5");
+        Click(Page3D + "fabricListView/content/item1/button");
+        Do(TapBand);
+        Assert.Equal("FFFFFF", Hex(Mats(Cloth)[0]));
+        Do("wait 0.5");
+        // Fetched afresh, the pearl button's texture arrives after the next tap.
+        File.Delete(CyneLor.Three.Net.HttpServer.getSaveNameByUrl("http://odm.catalog.example/files/img/acc-802.png"));
+        Player.Execute("click " + Page3D + "accessoryListView/content/item1/button");
+        Do(TapBody);
+        Assert.Equal(("F2EEE4", 16), (Hex(Mats(Cloth)[1]), TexWidth(Mats(Cloth)[1])));
+    }
+
+    [Fact]
     public void DecalIsAddedResizedPlacedByTapAndAnotherIsDeleted()
     {
         Open(706);
@@ -166,12 +185,51 @@ public class ProductDetailTests
         Open(706);
         Assert.True(Active("11_511") && Active("12_521"));
         Click(Page3D + "opTypeListView/content/item2/button");
+        // Collars chosen while the ones before them still load take over, with their group.
+        Player.Execute("click " + Page3D + "componentListView/content/item1/button");
+        Player.Execute("click " + Page3D + "componentListView/content/item0/button");
+        Assert.True(Active("11_511") && Active("12_521"));
         Click(Page3D + "componentListView/content/item1/button");
         Assert.Equal((true, true, false, false), (Active("11_512"), Active("12_522"), Active("11_511"), Active("12_521")));
         // Cap sleeve 523 has no group: the collar stays.
         Click(Page3D + "opTypeListView/content/item3/button");
         Click(Page3D + "componentListView/content/item2/button");
         Assert.Equal((true, false, true), (Active("12_523"), Active("12_522"), Active("11_512")));
+    }
+
+    [Fact]
+    public void ComponentWhoseMeshUrlCarriesAQueryLoads()
+    {
+        Open(706);
+        ThreeD.Instance.ChangeComponent(new ComponentInfo("http://odm.garments.example/files/mesh/706/sleeve-523.json?v=2", "523", 12));
+        Settle();
+        Assert.NotNull(ThreeD.Instance.productParent.productManager.componentObjs["12_523"].GetComponent<MeshRenderer>());
+    }
+
+    [Fact]
+    public void LoadingTheProductAgainEndsInOneAllReadyWithItsMeshesIn()
+    {
+        Open(706);
+        var loader = ThreeD.Instance.productParent.productManager;
+        var ready = new List<bool>();
+        ThreeD.Instance.LoadingEvents.AddListener((type, code) => { if (type == LoadingEvent.EventType.AllReady) ready.Add(loader.objFinder.Values.All(o => o.GetComponent<MeshRenderer>() != null)); });
+        ThreeD.Instance.LoadProductById("706");
+        Settle();
+        Assert.Equal(new[] { true }, ready);
+    }
+
+    [Fact]
+    public void MeshWhoseBufferFailsToDownloadReportsFailure()
+    {
+        Open(706);
+        var objLoader = new ObjLoader();
+        objLoader.Init();
+        var mesh = new MeshData(0, 0, 0, "none.bin", "http://odm.garments.example/files/mesh/706/", new List<MaterialData>());
+        var results = new List<bool>();
+        objLoader.LoadObj(mesh, new RenderMesh(), new GameObject("a"), results.Add);
+        objLoader.LoadObjWithMat(mesh, new RenderMesh(), new GameObject("b"), null, results.Add);
+        Settle();
+        Assert.Equal(new[] { false, false }, results);
     }
 
     [Fact]

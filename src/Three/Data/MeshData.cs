@@ -55,7 +55,7 @@ namespace CyneLor.Three.Data
 				int coVersion = Convert.ToInt32(jobject["metadata"]["coVersion"]);
 				string srcName = jobject["buffers"].ToString();
 				Uri jsonUri = new Uri(jsonUrl);
-				string srcUrlDir = jsonUri.AbsoluteUri.Substring(0, jsonUri.AbsoluteUri.Length - jsonUri.Segments[jsonUri.Segments.Length - 1].Length);
+				string srcUrlDir = jsonUri.GetLeftPart(UriPartial.Path).Substring(0, jsonUri.GetLeftPart(UriPartial.Path).Length - jsonUri.Segments[jsonUri.Segments.Length - 1].Length);
 				return (new MeshData(faceNum, verticeNum, coVersion, srcName, srcUrlDir, materials));
 			}
 			catch (Exception e)

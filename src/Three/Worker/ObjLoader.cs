@@ -42,6 +42,7 @@ namespace CyneLor.Three.Worker
             Net.HttpServerManager.Instance.DownloadFile(bufferUrl, meshSaveName, (data) => {
                 if (data == null)
                 {
+                    callBack?.Invoke(false);
                     return;
                 }
 
@@ -198,6 +199,7 @@ namespace CyneLor.Three.Worker
                     if (materialJsonData.range[0] < 0 || materialJsonData.range[1] < materialJsonData.range[0] || materialJsonData.range[1] > data.Length)
                     {
                         Logger.debug(TAG, string.Format("Error need len  {0}data len {1},{2},{3}  url ={4}", meshLength, data.Length, materialJsonData.range[0], materialJsonData.range[1], bufferUrl));
+                        callBack?.Invoke(false);
                         return;
                     }
                     byte[] meshData = new byte[meshLength];
@@ -215,6 +217,8 @@ namespace CyneLor.Three.Worker
                     combineInstances[i].transform = Matrix4x4.identity;
                 }
                 renderMesh.mesh.CombineMeshes(combineInstances, false, true);
+                foreach (CombineInstance combineInstance in combineInstances)
+                    UnityEngine.Object.Destroy(combineInstance.mesh);
 
                 this.AddRenderMeshObj(obj, renderMesh);
 
@@ -233,6 +237,7 @@ namespace CyneLor.Three.Worker
             Net.HttpServerManager.Instance.DownloadFile(bufferUrl, meshSaveName, (data) => {
                 if (data == null)
                 {
+                    callBack?.Invoke(false);
                     return;
                 }
 
@@ -296,6 +301,7 @@ namespace CyneLor.Three.Worker
                     if (materialJsonData.range[0] < 0 || materialJsonData.range[1] < materialJsonData.range[0] || materialJsonData.range[1] > data.Length)
                     {
                         Logger.debug(TAG, string.Format("Error need len  {0}data len {1},{2},{3}  url ={4}", meshLength, data.Length, materialJsonData.range[0], materialJsonData.range[1], bufferUrl));
+                        callBack?.Invoke(false);
                         return;
                     }
                     byte[] meshData = new byte[meshLength];
@@ -313,6 +319,8 @@ namespace CyneLor.Three.Worker
                     combineInstances[i].transform = Matrix4x4.identity;
                 }
                 renderMesh.mesh.CombineMeshes(combineInstances, false, true);
+                foreach (CombineInstance combineInstance in combineInstances)
+                    UnityEngine.Object.Destroy(combineInstance.mesh);
                 this.AddRenderMeshObj(obj, renderMesh);
 
                 if (callBack != null)

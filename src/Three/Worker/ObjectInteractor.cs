@@ -271,11 +271,14 @@ namespace CyneLor.Three.Worker
             for (int i = 0; i < selectMaterials.Count; i++)
             {
                 selectMaterials[i].color = factColor;
+                selectOldColors[i] = factColor;
                 selectMaterials[i].mainTexture = null;
             }
 
             // 改贴图
             if (accessoryInfo.colorUrl == string.Empty) return;
+            // The texture arrives later and goes to the parts selected now, not to a later selection.
+            var accessoryMaterials = new List<Material>(selectMaterials);
             HttpServerManager.Instance.GetTexture(accessoryInfo.colorUrl, OnChangeAccessory, 3);
 
             void OnChangeAccessory(Texture2D texture)
@@ -286,9 +289,9 @@ namespace CyneLor.Three.Worker
                     return;
                 }
 
-                for (int i = 0; i < selectMaterials.Count; i++)
+                for (int i = 0; i < accessoryMaterials.Count; i++)
                 {
-                    selectMaterials[i].mainTexture = texture;
+                    accessoryMaterials[i].mainTexture = texture;
                 }
             }
         }
@@ -341,6 +344,8 @@ namespace CyneLor.Three.Worker
                     if (texture==null)
                     {
                         interactionEvents?.Invoke(InteractionEvent.EventType.Error, InteractionEvent.ErrorCode.DecalColorFailed);
+                        Destroy(print);
+                        return;
                     }
 
                     metallic.albedo.Texture = texture;
@@ -375,6 +380,7 @@ namespace CyneLor.Three.Worker
                     if (texture==null)
                     {
                         interactionEvents?.Invoke(InteractionEvent.EventType.Error, InteractionEvent.ErrorCode.DecalColorFailed);
+                        return;
                     }
                     metallic.albedo.Texture = texture;
                     newProjectionRenderer.Projection = metallic;
@@ -455,6 +461,7 @@ namespace CyneLor.Three.Worker
                 {
                     selectMaterials[i].mainTexture = thumb;
                     selectMaterials[i].color = new Color(1, 1, 1); 
+                    selectOldColors[i] = new Color(1, 1, 1);
                     selectMaterials[i].SetTextureScale("_MainTex", new Vector2(selectMaterialDatas[i].realuv.x / width, selectMaterialDatas[i].realuv.y / height));
                 }
             }

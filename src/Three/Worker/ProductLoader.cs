@@ -102,6 +102,7 @@ namespace CyneLor.Three.Worker
         {
             this.product3dData = dataJson;
             this.meshesNumber = dataJson.modelDatas.Count + dataJson.clothDatas.Count + userProductData.componentsData.componentDatas.Count ;
+            this.completedNumber = 0;
             this.modelMeshs.Clear();
             this.clothMeshs.Clear();
             this.objMeshs.Clear();
@@ -184,16 +185,18 @@ namespace CyneLor.Three.Worker
                 else if (key.Split('_')[0] == type.ToString() && componentObjs[key].activeSelf)
                 {
                     this.componentObjs[key].SetActive(false);
-                    inheritMaterial = componentObjs[key].GetComponent<Renderer>().material;
+                    if (componentObjs[key].GetComponent<Renderer>() != null)
+                        inheritMaterial = componentObjs[key].GetComponent<Renderer>().material;
                 }
             }
 
             if (isExist)
             {
-                if (inheritMaterial != null)
+                if (inheritMaterial != null && this.componentObjs[componentIndex].GetComponent<Renderer>() != null)
                 {
                     this.componentObjs[componentIndex].GetComponent<Renderer>().material.mainTexture = inheritMaterial.mainTexture;
                 }
+                callBack?.Invoke(true);
                 return;
             }
 
