@@ -19,6 +19,7 @@ namespace UnityEngine
         public byte[] bytes { get; } = Array.Empty<byte>();
         public string error { get; }
         public override bool keepWaiting => false;
+        public void Dispose() { }
 
         /// <summary>The bytes decoded as an image, a new texture on every read as in Unity; an 8x8
         /// texture when they are none.</summary>
