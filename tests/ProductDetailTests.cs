@@ -45,7 +45,7 @@ public class ProductDetailTests
     [Fact]
     public void LoadingEndsInAllReadyOrErrorAndHidesTheMask()
     {
-        foreach (var (id, expected) in new[] { (706, LoadingEvent.EventType.AllReady), (705, LoadingEvent.EventType.Error) })
+        foreach (var (id, expected) in new[] { (706, LoadingEvent.EventType.AllReady), (705, LoadingEvent.EventType.Error), (707, LoadingEvent.EventType.Error) })
         {
             Open(id, false);
             Assert.True(Shown(Page3D + "waitingMask"));

@@ -74,6 +74,12 @@ namespace CyneLor.Three.Worker
          */
         private void CheckLoadCompleted(bool isSuccess)
         {
+            if (!isSuccess)
+            {
+                if (loadingEvents != null)
+                    loadingEvents.Invoke(LoadingEvent.EventType.Error, LoadingEvent.ErrorCode.ObjFailed);
+                return;
+            }
             this.completedNumber++;
             if (this.completedNumber >= meshesNumber)
             {

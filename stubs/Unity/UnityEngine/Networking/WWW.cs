@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class WWW : CustomYieldInstruction, IDisposable
     {
-
         public WWW(string url)
         {
             // "file:///" + an absolute path gives extra slashes; one leading slash stays.
@@ -19,7 +18,6 @@ namespace UnityEngine
         public byte[] bytes { get; } = Array.Empty<byte>();
         public string error { get; }
         public override bool keepWaiting => false;
-        public void Dispose() { }
 
         /// <summary>The bytes decoded as an image, a new texture on every read as in Unity; an 8x8
         /// texture when they are none.</summary>
