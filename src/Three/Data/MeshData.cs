@@ -55,7 +55,8 @@ namespace CyneLor.Three.Data
 				int coVersion = Convert.ToInt32(jobject["metadata"]["coVersion"]);
 				string srcName = jobject["buffers"].ToString();
 				Uri jsonUri = new Uri(jsonUrl);
-				string srcUrlDir = jsonUri.GetLeftPart(UriPartial.Path).Substring(0, jsonUri.GetLeftPart(UriPartial.Path).Length - jsonUri.Segments[jsonUri.Segments.Length - 1].Length);
+				string jsonPath = jsonUri.GetLeftPart(UriPartial.Path);
+				string srcUrlDir = jsonPath.Substring(0, jsonPath.Length - jsonUri.Segments[jsonUri.Segments.Length - 1].Length);
 				return (new MeshData(faceNum, verticeNum, coVersion, srcName, srcUrlDir, materials));
 			}
 			catch (Exception e)
