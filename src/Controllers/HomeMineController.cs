@@ -66,7 +66,7 @@ namespace CyneLor.Controllers
             var url = string.Format(HttpApi.Instance.getRecommend, string.Empty);
             // Formatting with an empty string leaves any placeholder in the getRecommend pattern
             // blank.
-            RecommendModel.DecodeByUrl(url, OnGetRecommendSucess, OnGetRecommendFail);
+            RecommendModel.DecodeByUrl(url, OnGetRecommendSuccess, OnGetRecommendFail);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace CyneLor.Controllers
         /// <summary>
         /// 获得当前推荐数据的请求成功
         /// </summary>
-        private void OnGetRecommendSucess(RecommendModel data)
+        private void OnGetRecommendSuccess(RecommendModel data)
         {
             Logger.debug(TAG, "get recommend success.");
 
@@ -172,8 +172,7 @@ namespace CyneLor.Controllers
                 // This is a deferred Where that compares each product's gender with the cid. The
                 // lambda reads the property, so the cid used is the one selected when the
                 // presenter enumerates, not the one selected when the filter was built.
-                var r = products.Where(x => x.gender == currentSelectedStyleTypeCid);
-                return r;
+                return products.Where(x => x.gender == currentSelectedStyleTypeCid);
             }
         }
 
@@ -189,10 +188,9 @@ namespace CyneLor.Controllers
             }
 
             // 目前只有名字中的关键词
-            var r = products.Where(x => x.name.IndexOf(currentSearchKeyword, StringComparison.OrdinalIgnoreCase) >= 0);
             // Matches case-insensitively anywhere in the name, e.g. the keyword "coat" keeps "Wool
             // Coat". Like the type filter, it is evaluated lazily.
-            return r;
+            return products.Where(x => x.name.IndexOf(currentSearchKeyword, StringComparison.OrdinalIgnoreCase) >= 0);
         }
     } // end of class HomeMineController
 } // end of namespace CyneLor.Controllers

@@ -135,8 +135,7 @@ namespace CyneLor.Controllers
         {
             // The key is looked up in the current language's table before the text is handed to
             // the presenter.
-            var r = LanguageManager.Instance.FindText(key);
-            presenter.ShowError(r);
+            presenter.ShowError(LanguageManager.Instance.FindText(key));
         }
     }
 }

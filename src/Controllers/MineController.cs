@@ -67,8 +67,7 @@ namespace CyneLor.Controllers
                     }
                     // The sprite covers the whole texture, with its pivot at the centre (0.5,
                     // 0.5).
-                    var sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                    this.presenter.headIcon.sprite = sprite;
+                    this.presenter.headIcon.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 }
                 , 3);
             }

@@ -150,24 +150,24 @@ namespace CyneLor.Controllers
             {
                 // Each URL pattern is formatted with productId and then isOpen. For example,
                 // product 42 with is_open 1 fills the placeholders with 42 and 1.
-                var url = string.Format(HttpApi.Instance.getFabricsUrl, productId, isOpen);
-                FabricsModel.DecodeByUrl(url, OnGetFabricsSuccess, OnGetFabricsFail);
+                var fabricsUrl = string.Format(HttpApi.Instance.getFabricsUrl, productId, isOpen);
+                FabricsModel.DecodeByUrl(fabricsUrl, OnGetFabricsSuccess, OnGetFabricsFail);
                 // Called with null right after the request is sent; OnGetFabricsSuccess calls it
                 // again with the data.
                 presenter.FillFabricListView(null);
 
                 {
-                    var url2 = string.Format(HttpApi.Instance.getDecalsUrl, productId, isOpen);
-                    DecalsModel.DecodeByUrl(url2, OnGetDecalsSuccess, OnGetDecalsFail);
+                    var decalsUrl = string.Format(HttpApi.Instance.getDecalsUrl, productId, isOpen);
+                    DecalsModel.DecodeByUrl(decalsUrl, OnGetDecalsSuccess, OnGetDecalsFail);
                     presenter.FillDecalListView(null);
 
                     {
-                        var url3 = string.Format(HttpApi.Instance.getComponents, productId, isOpen);
-                        ComponentsModel.DecodeByUrl(url3, OnGetComponentsSuccess, OnGetComponentsFail);
+                        var componentsUrl = string.Format(HttpApi.Instance.getComponents, productId, isOpen);
+                        ComponentsModel.DecodeByUrl(componentsUrl, OnGetComponentsSuccess, OnGetComponentsFail);
 
                         {
-                            var url4 = string.Format(HttpApi.Instance.getAccessories, productId, isOpen);
-                            AccessoriesModel.DecodeByUrl(url4, OnGetAccessoriesSuccess, OnGetAccessoriesFail);
+                            var accessoriesUrl = string.Format(HttpApi.Instance.getAccessories, productId, isOpen);
+                            AccessoriesModel.DecodeByUrl(accessoriesUrl, OnGetAccessoriesSuccess, OnGetAccessoriesFail);
 
                             // Fills the category list now from whatever models are already set.
                             // The component and accessory success callbacks rebuild it as each
@@ -348,7 +348,7 @@ namespace CyneLor.Controllers
             {
                 // args carries the accessory type number of the newly selected part, which is
                 // matched by exact string equality against AccessoryTypeModel.number.
-                var accessoryTypeNumber = (string)args;
+                var accessoryTypeNumber = args;
                 // The message is ignored until the accessories have loaded.
                 if (accessoriesModel != null)
                 {
@@ -415,13 +415,13 @@ namespace CyneLor.Controllers
                     if (typeModel.typeId != data.type)
                     {
                         // 各种具体部件
-                        foreach (var compontModel in typeModel.components)
+                        foreach (var componentModel in typeModel.components)
                         {
                             // 这个部件的部件组里有同一个ID那么就应该是关联部件变换了
-                            if (compontModel.groupId.IndexOf(groupId) >= 0)
+                            if (componentModel.groupId.IndexOf(groupId) >= 0)
                             {
                                 i++;
-                                ChangeSingleComponent(compontModel);
+                                ChangeSingleComponent(componentModel);
                                 // The break limits each type to one linked component.
                                 break;
                             }

@@ -69,8 +69,8 @@ namespace CyneLor.Presenters
             {
                 // The presenter is searched for in the parent hierarchy on every click rather than
                 // cached.
-                var itemView = GetComponentInParent<ProductDetailPresenter>();
-                itemView.OnClickDecalListItem(this);
+                var presenter = GetComponentInParent<ProductDetailPresenter>();
+                presenter.OnClickDecalListItem(this);
             });
         }
 

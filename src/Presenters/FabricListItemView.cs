@@ -68,8 +68,8 @@ namespace CyneLor.Presenters
             button.onClick.AddListener(delegate
             {
                 // The presenter is found by walking up the hierarchy on each click.
-                var itemView = GetComponentInParent<ProductDetailPresenter>();
-                itemView.OnClickFabricListItem(this);
+                var presenter = GetComponentInParent<ProductDetailPresenter>();
+                presenter.OnClickFabricListItem(this);
             });
         }
 

@@ -9,11 +9,9 @@ using CyneLor.Data;
 using System.Linq;
 using DG.Tweening;
 using Karma;
-using System.Collections.Generic;
 using CyneLor.Net;
 using CyneLor.Localization;
 using CyneLor;
-using System;
 
 
 namespace CyneLor.Presenters
@@ -229,8 +227,7 @@ namespace CyneLor.Presenters
                     {
                         return;
                     }
-                    var sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                    image.sprite = sprite;
+                    image.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 });
             });
         }

@@ -7,7 +7,6 @@ using NSUListView;
 using CyneLor.Data;
 using DG.Tweening;
 using Karma;
-using System.Collections.Generic;
 using CyneLor.Net;
 using CyneLor.Localization;
 using CyneLor;
@@ -164,8 +163,8 @@ namespace CyneLor.Presenters
 
             //计算recommendProductListView的高度
             var recommendProductListViewHasVerticalScrollHeight = 1920f - recommendProductListView.GetComponent<RectTransform>().sizeDelta.y;
-            var height2 = maxHeight - recommendProductListViewHasVerticalScrollHeight;
-            recommendProductListView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height2);
+            var recommendProductListViewHeight = maxHeight - recommendProductListViewHasVerticalScrollHeight;
+            recommendProductListView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, recommendProductListViewHeight);
         }
 
         private void ShowSupplierPanel()

@@ -74,8 +74,8 @@ namespace CyneLor.Presenters
             {
                 // The presenter is looked up from the hierarchy on each click. It is the home list
                 // presenter, not the product detail one.
-                var itemView = GetComponentInParent<HomeGroundMorePresenter>();
-                itemView.OnClickLatestProductListItem(this);
+                var presenter = GetComponentInParent<HomeGroundMorePresenter>();
+                presenter.OnClickLatestProductListItem(this);
             });
         }
 

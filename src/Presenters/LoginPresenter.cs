@@ -65,8 +65,8 @@ namespace CyneLor.Presenters
             this.controller = controller;
             controller.PostConstructor(this);
 
-            username.onValueChanged.AddListener(OnEndEditUsername);
-            password.onValueChanged.AddListener(OnEndEditPassword);
+            username.onValueChanged.AddListener(OnEditUsername);
+            password.onValueChanged.AddListener(OnEditPassword);
             login.onClick.AddListener(OnClickLogin);
             close.onClick.AddListener(OnClickClose);
         }
@@ -78,17 +78,15 @@ namespace CyneLor.Presenters
 
         private void OnClickLogin()
         {
-            var name = username.text;
-            var pass = password.text;
-            controller.DoLogin(name, pass);
+            controller.DoLogin(username.text, password.text);
         }
 
-        private void OnEndEditPassword(string s)
+        private void OnEditPassword(string s)
         {
             UpdateLoginButtonState();
         }
 
-        private void OnEndEditUsername(string s)
+        private void OnEditUsername(string s)
         {
             UpdateLoginButtonState();
         }

@@ -1,7 +1,6 @@
 using Karma.Metadata;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI;
 using Zenject;
 using CyneLor.Controllers;
 using CyneLor;

@@ -49,8 +49,8 @@ namespace CyneLor.Presenters
         public override Vector2 GetItemSize (object data)
         {
             Vector2 vec = base.GetItemSize (data);
-            IOpTypeListItemData tmp_data = (IOpTypeListItemData)data;
-            description.text = tmp_data.getDescription ();
+            IOpTypeListItemData itemData = (IOpTypeListItemData)data;
+            description.text = itemData.getDescription ();
             float width = padding + description.preferredWidth;
             return new Vector2 (width, vec.y);
         }

@@ -43,17 +43,17 @@ namespace CyneLor.Presenters
                 headerImage.sprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100);
             });
 
-            List<SeriesProductListItemView> prefabs = new List<SeriesProductListItemView> ();
+            List<SeriesProductListItemView> itemViews = new List<SeriesProductListItemView> ();
             for (int i = 0; i < contentTransform.childCount; i++) {
-                SeriesProductListItemView prefab = contentTransform.GetChild (i).GetComponent<SeriesProductListItemView> ();
-                prefabs.Add (prefab);
+                SeriesProductListItemView itemView = contentTransform.GetChild (i).GetComponent<SeriesProductListItemView> ();
+                itemViews.Add (itemView);
             }
-            for (int i = 0; i < prefabs.Count; i++) {
-                SeriesProductListItemPool.Instance.Put (prefabs [i]);
+            for (int i = 0; i < itemViews.Count; i++) {
+                SeriesProductListItemPool.Instance.Put (itemViews [i]);
             }
             foreach (var product in item.products) {
-                var co = SeriesProductListItemPool.Instance.Get (contentTransform);
-                co.OnInitialize (product);
+                var itemView = SeriesProductListItemPool.Instance.Get (contentTransform);
+                itemView.OnInitialize (product);
             }
         }
 

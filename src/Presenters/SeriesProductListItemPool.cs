@@ -22,13 +22,12 @@ namespace CyneLor.Presenters
                 var go = GameObject.Instantiate (itemPrefab, parent);
                 _instantiateCount++;
                 Logger.debug (TAG, "total instantiate: {0}", _instantiateCount);
-                var item = go.GetComponent<SeriesProductListItemView> ();
-                return item;
+                return go.GetComponent<SeriesProductListItemView> ();
             }
-            var item1 =  pool.Pop ();
-            item1.transform.SetParent (parent);
-            item1.gameObject.SetActive (true);
-            return item1;
+            var item =  pool.Pop ();
+            item.transform.SetParent (parent);
+            item.gameObject.SetActive (true);
+            return item;
         }
 
         public void Put(SeriesProductListItemView item)

@@ -47,8 +47,7 @@ namespace CyneLor.Presenters
                 if (tex == null || image == null) {
                     return;
                 }
-                var sprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100);
-                image.sprite = sprite;
+                image.sprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100);
             });
 
             button.onClick.AddListener (() => {
