@@ -96,13 +96,13 @@ namespace CyneLor
 
         public Texture2D GetTexture(string url)
         {
-            TextureInfo val;
+            TextureInfo textureInfo;
 
-            if(cachedTextures.TryGetValue(url, out val))
+            if(cachedTextures.TryGetValue(url, out textureInfo))
             {
                 askedSequence.Remove(url);
                 askedSequence.Add(url);
-                return val.texture;
+                return textureInfo.texture;
             }
             return null;
         }

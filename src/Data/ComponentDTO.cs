@@ -51,7 +51,7 @@ namespace CyneLor.Data
             }
 
             id = data.id;
-            isDefault = data.is_default == 0 ? false : true;
+            isDefault = data.is_default != 0;
             name = data.name;
             number = data.number;
             thumbUrl = data.thumbPath;

@@ -50,9 +50,9 @@ namespace CyneLor.Data
         public DecalsModel(DecalsDTO data)
         {
             allDecals = new List<DecalModel>();
-            foreach (var cat in data.decals)
+            foreach (var decal in data.decals)
             {
-                allDecals.Add(new DecalModel(cat));
+                allDecals.Add(new DecalModel(decal));
             }
         }
 

@@ -87,9 +87,9 @@ namespace CyneLor.Data
         public FabricsModel(FabricsDTO data)
         {
             allFabrics = new List<FabricModel>();
-            foreach (var cat in data.fabrics)
+            foreach (var fabric in data.fabrics)
             {
-                allFabrics.Add(new FabricModel(cat));
+                allFabrics.Add(new FabricModel(fabric));
             }
         }
 

@@ -36,9 +36,9 @@ namespace CyneLor.Data
         public IndexThumbsModel(IndexThumbsDTO data)
         {
             allThumbs = new List<IndexThumbsItem>();
-            foreach (var cat in data.data)
+            foreach (var item in data.data)
             {
-                allThumbs.Add(new IndexThumbsItem(cat));
+                allThumbs.Add(new IndexThumbsItem(item));
             }
         }
         

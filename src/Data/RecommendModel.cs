@@ -112,8 +112,7 @@ namespace CyneLor.Data
             children = new List<RecommendStyleTypeModel>();
             foreach (var child in data.children)
             {
-                var childModel = new RecommendStyleTypeModel(child);
-                children.Add(childModel);
+                children.Add(new RecommendStyleTypeModel(child));
             }
         }
 
@@ -132,16 +131,14 @@ namespace CyneLor.Data
             products = new List<ProductModel>();
             foreach (var product in data.children)
             {
-                var model = new ProductModel(data, product);
-                products.Add(model);
+                products.Add(new ProductModel(data, product));
             }
 
             styleTypeCategory = new List<RecommendStyleTypeModel>();
 
             foreach (var type in data.searchInfo.styleType)
             {
-                var m = new RecommendStyleTypeModel(type);
-                styleTypeCategory.Add(m);
+                styleTypeCategory.Add(new RecommendStyleTypeModel(type));
             }
         }
 
@@ -161,10 +158,9 @@ namespace CyneLor.Data
         public RecommendModel(RecommendDTO data)
         {
             suppliers = new List<RecommendSupplierModel>();
-            foreach (var product in data.products)
+            foreach (var supplier in data.products)
             {
-                var model = new RecommendSupplierModel(product);
-                suppliers.Add(model);
+                suppliers.Add(new RecommendSupplierModel(supplier));
             }
         }
 

@@ -63,9 +63,9 @@ namespace CyneLor.Data
         public SeriesModel(SeriesDTO data)
         {
             allSeries = new List<SeriesItem>();
-            foreach (var cat in data.data)
+            foreach (var item in data.data)
             {
-                allSeries.Add(new SeriesItem(cat));
+                allSeries.Add(new SeriesItem(item));
             }
         }
 

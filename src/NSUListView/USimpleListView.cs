@@ -99,8 +99,7 @@ namespace NSUListView
         public override Vector2 GetItemAnchorPos(int index)
         {
             Vector2 pos0 = Vector2.zero, pos1 = Vector2.zero;
-            RectTransform rtContent = (content.transform as RectTransform);
-            Vector2 contentSize = rtContent.rect.size;
+            Vector2 contentSize = content.rect.size;
             if(layout == Layout.Horizontal)
             {
                 // Offsets are measured from the content's centre; pos0 is the centre of item 0 at
@@ -139,8 +138,7 @@ namespace NSUListView
                         break;
                 }
             }
-            Vector2 ancPos =  pos0 + pos1;
-            return ancPos;
+            return pos0 + pos1;
         }
         public override Vector2 GetContentSize()
         {

@@ -257,17 +257,17 @@ namespace CyneLor.Net
         public static string getSaveNameByUrl(string url)
         {
             url = url.Replace(" ", string.Empty);
-            Uri tempUri = new Uri(url);
+            Uri uri = new Uri(url);
 
-            int temp_int2 = 4;
-            if (tempUri.Segments.Length < 4)
-                temp_int2 = tempUri.Segments.Length;
+            int layerCount = 4;
+            if (uri.Segments.Length < 4)
+                layerCount = uri.Segments.Length;
 
             string path = UnityEngine.Application.persistentDataPath + "/";
             string basePath = Path.GetFullPath(path);
-            for (int i = 0; i < temp_int2 - 1; i++)
+            for (int i = 0; i < layerCount - 1; i++)
             {
-                path += tempUri.Segments[tempUri.Segments.Length - (temp_int2 - i)];
+                path += uri.Segments[uri.Segments.Length - (layerCount - i)];
                 EnsureInsideFolder(basePath, path, url);
                 if (!Directory.Exists(path))
                 {
@@ -275,7 +275,7 @@ namespace CyneLor.Net
                 }
             }
 
-            string savePath = path + tempUri.Segments[tempUri.Segments.Length - 1];
+            string savePath = path + uri.Segments[uri.Segments.Length - 1];
             EnsureInsideFolder(basePath, savePath, url);
             return savePath;
         }
