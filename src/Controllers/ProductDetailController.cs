@@ -371,7 +371,7 @@ namespace CyneLor.Controllers
         public void ChangeFabric(FabricModel data, Texture2D thumb)
         {
             var fabricInfo = new FabricInfo(data.colorUrl, data.width, data.height, data.normalUrl);
-            presenter.threeDModule.ChangeFaric(fabricInfo, thumb);
+            presenter.threeDModule.ChangeFabric(fabricInfo, thumb);
 
             Logger.debug(TAG, "关联的辅料数量：" + data.accessories.Count);
             // Every accessory linked to the fabric is applied through ChangeAccessory, in the

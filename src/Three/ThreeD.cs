@@ -64,7 +64,7 @@ namespace CyneLor.Three
             productLoader.LoadProductById(productId, productParent.transform);
         }
 
-        public void ChangeFaric(FabricInfo fabricInfo, Texture2D thumb)
+        public void ChangeFabric(FabricInfo fabricInfo, Texture2D thumb)
         {
             productParent.ChangeFabric(fabricInfo.colorUrl, fabricInfo.width, fabricInfo.height, fabricInfo.normalUrl, thumb);
         }

@@ -21,7 +21,7 @@ namespace CyneLor.Three.Data
 			this.componentDatas = componentDatas;
 		}
 
-		public void DecodeByInisideUrl(HttpServerQueue httpServerQueue)
+		public void DecodeByInsideUrl(HttpServerQueue httpServerQueue)
 		{
 			var keyList = new List<string>(componentDatas.Keys);
 			foreach (var key in keyList)
@@ -58,7 +58,7 @@ namespace CyneLor.Three.Data
 						Component component = Component.Decode(jproperty.Value.ToString());
 						if (component != null)
 						{
-							componentDatas.Add(jproperty.Name.ToString(), component);
+							componentDatas.Add(jproperty.Name, component);
 						}
 					}
 				}

@@ -37,14 +37,14 @@ namespace CyneLor.Three.Data
 			try
 			{
 				JObject jobject = JObject.Parse(jstr);
-				string materialName = jobject["name"].ToString();
+				string name = jobject["name"].ToString();
 				int width = Convert.ToInt32(jobject["width"]);
 				int height = Convert.ToInt32(jobject["height"]);
 				string id = jobject["id"].ToString();
 				int custom = Convert.ToInt32(jobject["custom"]);
 				string colorUrl = jobject["xhr"].ToString();
 				string thumbUrl = jobject["thumb"].ToString();
-				return (new DecalData(id, materialName, width, height, custom, colorUrl, thumbUrl));
+				return (new DecalData(id, name, width, height, custom, colorUrl, thumbUrl));
 			}
 			catch (Exception e)
 			{

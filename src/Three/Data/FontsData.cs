@@ -30,22 +30,22 @@ namespace CyneLor.Three.Data
 			try
 			{
 				JObject jobject = JObject.Parse(jstr);
-				var clothDecals = new Dictionary<string, List<FontData>>();
+				var clothFonts = new Dictionary<string, List<FontData>>();
 				foreach (var j1 in jobject)
 				{
-					var decalDatas = new List<FontData>();
+					var fontDatas = new List<FontData>();
 					JArray jArray = JArray.Parse(j1.Value.ToString());
 					foreach (var j2 in jArray)
 					{
-						FontData decalData = FontData.Decode(j2.ToString());
-						if (decalData != null)
+						FontData fontData = FontData.Decode(j2.ToString());
+						if (fontData != null)
 						{
-							decalDatas.Add(decalData);
+							fontDatas.Add(fontData);
 						}
 					}
-					clothDecals.Add(j1.Key.ToString(), decalDatas);
+					clothFonts.Add(j1.Key, fontDatas);
 				}
-				return (new FontsData(clothDecals));
+				return (new FontsData(clothFonts));
 			}
 			catch (Exception e)
 			{

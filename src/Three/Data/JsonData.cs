@@ -43,7 +43,7 @@ namespace CyneLor.Three.Data
 		{
 			try
 			{
-				JArray jarr = JArray.Parse(netResult);
+				JArray.Parse(netResult);
 				return false;
 			}
 			catch (Exception e)

@@ -73,7 +73,7 @@ namespace CyneLor.Three.Data
 						ModelData modelData = ModelData.Decode(jproperty.Value.ToString());
 						if (modelData != null)
 						{
-							modelDatas.Add(jproperty.Name.ToString(), modelData);
+							modelDatas.Add(jproperty.Name, modelData);
 						}
 					}
 				}
@@ -87,7 +87,7 @@ namespace CyneLor.Three.Data
 		}
 
 
-		void DecodeByInisideUrl(HttpServerQueue httpServerQueue)
+		void DecodeByInsideUrl(HttpServerQueue httpServerQueue)
 		{
 			var keyList = new List<string>(clothDatas.Keys);
 			foreach (var key in keyList)
@@ -130,7 +130,7 @@ namespace CyneLor.Three.Data
 				Product3dData product3dData = Decode(jsonStr);
 				if (product3dData != null)
 				{
-					product3dData.DecodeByInisideUrl(httpServerQueue);
+					product3dData.DecodeByInsideUrl(httpServerQueue);
 					httpServerQueue.CallBack = () =>
 					{
 						if (successCallBack != null)

@@ -53,17 +53,17 @@ namespace CyneLor.Three.Data
 				int typeId = Convert.ToInt32(jobject["typeID"]);
 				string textureUrl = jobject["texture"].ToString();
 
-				JObject jsonO = JObject.Parse(jobject["orientation"].ToString());
+				JObject jsonOrientation = JObject.Parse(jobject["orientation"].ToString());
 				Vector3 orientation = Vector3.zero;
-				orientation.x = Convert.ToSingle(jsonO["_x"]);
-				orientation.y = Convert.ToSingle(jsonO["_y"]);
-				orientation.z = Convert.ToSingle(jsonO["_z"]);
+				orientation.x = Convert.ToSingle(jsonOrientation["_x"]);
+				orientation.y = Convert.ToSingle(jsonOrientation["_y"]);
+				orientation.z = Convert.ToSingle(jsonOrientation["_z"]);
 				
-				JObject jsonP = JObject.Parse(jobject["position"].ToString());
+				JObject jsonPosition = JObject.Parse(jobject["position"].ToString());
 				Vector3 position = Vector3.zero;
-				position.x = Convert.ToSingle(jsonP["x"]);
-				position.y = Convert.ToSingle(jsonP["y"]);
-				position.z = Convert.ToSingle(jsonP["z"]);
+				position.x = Convert.ToSingle(jsonPosition["x"]);
+				position.y = Convert.ToSingle(jsonPosition["y"]);
+				position.z = Convert.ToSingle(jsonPosition["z"]);
 				return (new UserDecalData(id,height,width,cycle,custom,clothId,typeId,textureUrl,orientation,position));
 			}
 			catch (Exception e)

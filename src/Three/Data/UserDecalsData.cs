@@ -43,7 +43,7 @@ namespace CyneLor.Three.Data
 							decalDatas.Add(decalData);
 						}
 					}
-					clothDecals.Add(j1.Key.ToString(), decalDatas);
+					clothDecals.Add(j1.Key, decalDatas);
 				}
 				return (new UserDecalsData(clothDecals));
 			}

@@ -47,7 +47,7 @@ namespace CyneLor.Three.Data
                             fabricAry.Add(fd);
                         }
                     }
-                    clothFabrics.Add(item.Key.ToString(), fabricAry);
+                    clothFabrics.Add(item.Key, fabricAry);
                 }
                 return new UserFabricsData(clothFabrics);
             }

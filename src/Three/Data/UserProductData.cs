@@ -92,11 +92,11 @@ namespace CyneLor.Three.Data
             }
         }
 
-        private void DecodeByInisideUrl(HttpServerQueue httpServerQueue)
+        private void DecodeByInsideUrl(HttpServerQueue httpServerQueue)
         {
             if (componentsData != null)
             {
-                componentsData.DecodeByInisideUrl(httpServerQueue);
+                componentsData.DecodeByInsideUrl(httpServerQueue);
             }
         }
 
@@ -108,7 +108,7 @@ namespace CyneLor.Three.Data
                 UserProductData productData = Decode(jsonStr);
                 if (productData != null)
                 {
-                    productData.DecodeByInisideUrl(httpServerQueue);
+                    productData.DecodeByInsideUrl(httpServerQueue);
                     httpServerQueue.CallBack = () =>
                     {
                         if (successCallBack != null)

@@ -14,7 +14,7 @@ namespace CyneLor.Three.Net
         private int smallTimeout = 20;
         private int bigTimeout = 120; // if not enough time to download the file into local, it will break down.
 
-        private int maxResentCount = 3; // the count we tried to resend the request when there is net error
+        private int maxResendCount = 3; // the count we tried to resend the request when there is net error
 
         public HttpServer()
         {
@@ -28,7 +28,7 @@ namespace CyneLor.Three.Net
             while (true)
             {
                 sendCount++;
-                if (sendCount > maxResentCount)
+                if (sendCount > maxResendCount)
                     break;
                 Logger.debug(TAG, "Get text from url: {0} for the {1}th time.", url, sendCount);
                 using (UnityWebRequest uwr = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET))
@@ -72,7 +72,7 @@ namespace CyneLor.Three.Net
                 while (true)
                 {
                     sendCount++;
-                    if (sendCount > maxResentCount)
+                    if (sendCount > maxResendCount)
                         break;
                     Logger.debug(TAG, "Download file from url: {0} for the {1}th time.", url, sendCount);
                     using (UnityWebRequest uwr = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET))
@@ -139,7 +139,7 @@ namespace CyneLor.Three.Net
                 while (true)
                 {
                     sendCount++;
-                    if (sendCount > maxResentCount)
+                    if (sendCount > maxResendCount)
                         break;
                     Logger.debug(TAG, "Get texture from url: {0} for the {1}th time.", url, sendCount);
                     using (UnityWebRequest uwr = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET))
@@ -226,7 +226,7 @@ namespace CyneLor.Three.Net
             while (true)
             {
                 sendCount++;
-                if (sendCount > maxResentCount)
+                if (sendCount > maxResendCount)
                     break;
                 Logger.debug(TAG, "Post text from url: {0} for the {1}th time.", serverURL, sendCount);
                 using (UnityWebRequest uwr = UnityWebRequest.Post(serverURL, lstformData))

@@ -129,7 +129,6 @@ namespace CyneLor.Three.Net
             {
                 Logger.debug(TAG, "Sync post text from url: {0}.", url);
 
-                MemoryStream stream = new MemoryStream();
                 HttpWebRequest myReq;
                 myReq = (HttpWebRequest)WebRequest.Create(url);
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(MyRemoteCertificateValidationCallback);

@@ -36,10 +36,10 @@ namespace CyneLor.Three.Net
         {
             while (httpServerQueue.Count > 0)
             {
-                var temp=httpServerQueue.Dequeue();
+                var httpTask = httpServerQueue.Dequeue();
                 // Waiting on the nested coroutine is what makes tasks run strictly one after
                 // another instead of all at once.
-                yield return StartCoroutine(temp.Run());  
+                yield return StartCoroutine(httpTask.Run());
             }
             if (httpServerQueue.CallBack != null)
                 httpServerQueue.CallBack();

@@ -47,18 +47,18 @@ namespace CyneLor.Three.Net
             Resources.UnloadUnusedAssets();
             if (askedSequence.Count > 0)
             {
-                var emm = askedSequence.GetEnumerator();
+                var askedSequenceEnumerator = askedSequence.GetEnumerator();
                 List<string> deleteKey = new List<string>();
                 while (nowCapacity + curSize > maxCapacity)
                 {
-                    if (emm.MoveNext())
+                    if (askedSequenceEnumerator.MoveNext())
                     {
-                        var removeKey = emm.Current;
+                        var removeKey = askedSequenceEnumerator.Current;
                         deleteKey.Add(removeKey);
-                        TextureInfo textInfo;
-                        if (cachedTextures.TryGetValue(removeKey, out textInfo))
+                        TextureInfo textureInfo;
+                        if (cachedTextures.TryGetValue(removeKey, out textureInfo))
                         {
-                            nowCapacity -= textInfo.size;
+                            nowCapacity -= textureInfo.size;
                             cachedTextures.Remove(removeKey);
                         }
                     }
@@ -101,11 +101,11 @@ namespace CyneLor.Three.Net
         /// </summary>
         public Texture2D GetTexture(string url)
         {
-            if (cachedTextures.TryGetValue(url, out TextureInfo texInfo))
+            if (cachedTextures.TryGetValue(url, out TextureInfo textureInfo))
             {
                 askedSequence.Remove(url);
                 askedSequence.Add(url);
-                return texInfo.texture;
+                return textureInfo.texture;
             }
             else
             {

@@ -62,16 +62,16 @@ namespace CyneLor.Three.Worker
                     {
                         if (materialJsonData.mapDiffuse.IndexOf(".png") != -1)
                         {
-                            material = UnityEngine.Object.Instantiate(basicTransparentMaterial) as Material;
+                            material = UnityEngine.Object.Instantiate(basicTransparentMaterial);
                         }
                         else
                         {
-                            material = UnityEngine.Object.Instantiate(basicMaterial) as Material;
+                            material = UnityEngine.Object.Instantiate(basicMaterial);
                         }
                     }
                     else
                     {
-                        material = UnityEngine.Object.Instantiate(standardMaterial) as Material;
+                        material = UnityEngine.Object.Instantiate(standardMaterial);
                         material.color = new Color(materialJsonData.color.x, materialJsonData.color.y, materialJsonData.color.z);
                     }
 
@@ -118,16 +118,16 @@ namespace CyneLor.Three.Worker
                                 Texture2D tex2D =
                                     new Texture2D(texture.width, texture.height, TextureFormat.ARGB32, true);
 
-                                RenderTexture rendert = RenderTexture.GetTemporary(texture.width,
+                                RenderTexture renderTexture = RenderTexture.GetTemporary(texture.width,
                                     texture.height, 0, RenderTextureFormat.Default,
                                     RenderTextureReadWrite.Linear);
 
                                 this.alphaWriteMat.SetFloat("_Opacity", materialJsonData.opacity);
-                                Graphics.Blit(texture, rendert, alphaWriteMat, 1);
-                                RenderTexture.active = rendert;
+                                Graphics.Blit(texture, renderTexture, alphaWriteMat, 1);
+                                RenderTexture.active = renderTexture;
                                 tex2D.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
                                 tex2D.Apply();
-                                RenderTexture.ReleaseTemporary(rendert);
+                                RenderTexture.ReleaseTemporary(renderTexture);
                                 material.mainTexture = tex2D;
                             }
                             else
@@ -257,16 +257,16 @@ namespace CyneLor.Three.Worker
                     {
                         if (materialJsonData.mapDiffuse.IndexOf(".png") != -1)
                         {
-                            material = UnityEngine.Object.Instantiate(basicTransparentMaterial) as Material;
+                            material = UnityEngine.Object.Instantiate(basicTransparentMaterial);
                         }
                         else
                         {
-                            material = UnityEngine.Object.Instantiate(basicMaterial) as Material;
+                            material = UnityEngine.Object.Instantiate(basicMaterial);
                         }
                     }
                     else
                     {
-                        material = UnityEngine.Object.Instantiate(standardMaterial) as Material;
+                        material = UnityEngine.Object.Instantiate(standardMaterial);
                         material.color = new Color(materialJsonData.color.x, materialJsonData.color.y, materialJsonData.color.z);
                     }
 
@@ -356,7 +356,7 @@ namespace CyneLor.Three.Worker
             MeshFilter filter = obj.AddComponent<MeshFilter>();
             filter.mesh = renderMesh.mesh;
 
-            MeshCollider chilt = obj.AddComponent<MeshCollider>();
+            obj.AddComponent<MeshCollider>();
 
             MeshRenderer renderer = obj.AddComponent<MeshRenderer>();
             renderer.materials = renderMesh.materials;
@@ -376,7 +376,7 @@ namespace CyneLor.Three.Worker
             Vector3 pos = new Vector3(productBounds.center.x, productBounds.center.y, productBounds.center.z);
 
             obj.transform.parent.localPosition = -pos * scale;
-            obj.transform.parent.transform.localScale = new Vector3(scale, scale, scale);
+            obj.transform.parent.localScale = new Vector3(scale, scale, scale);
         }
 
     }

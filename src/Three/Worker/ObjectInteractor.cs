@@ -80,8 +80,7 @@ namespace CyneLor.Three.Worker
                     {
                         projectionRenderer.transform.parent = hit.transform;
                         projectionRenderer.transform.position = hit.point;
-                        Vector3 upwards = Vector3.up;
-                        projectionRenderer.transform.rotation = Quaternion.LookRotation(-hit.normal, upwards);
+                        projectionRenderer.transform.rotation = Quaternion.LookRotation(-hit.normal, Vector3.up);
                         projectionRenderer = null;
                         interactionEvents?.Invoke(InteractionEvent.EventType.DecalPut, InteractionEvent.ErrorCode.None);
                         return;
@@ -162,8 +161,7 @@ namespace CyneLor.Three.Worker
                     if (Physics.Raycast(ray, out hit))
                     {
                         projectionRenderer.transform.position = hit.point;
-                        Vector3 upwards = Vector3.up;
-                        projectionRenderer.transform.rotation = Quaternion.LookRotation(-hit.normal, upwards);
+                        projectionRenderer.transform.rotation = Quaternion.LookRotation(-hit.normal, Vector3.up);
                     }
 
                 }
@@ -236,18 +234,16 @@ namespace CyneLor.Three.Worker
                         }
                     }
                 }
-                foreach (string mendID in accessoryInfo.componentIds)
+                foreach (string componentId in accessoryInfo.componentIds)
                 {
-                    if (selectID.Contains(mendID))
+                    if (selectID.Contains(componentId))
                     {
                         for (int k = 0; k < productManager.clothMeshs[selectID].materialDatas.Length; k++)
                         {
                             if (productManager.clothMeshs[selectID].materialDatas[k].groupName == accessoryInfo.number)
                             {
                                 selectMaterialDatas.Add(productManager.clothMeshs[selectID].materialDatas[k]);
-                                var renderMesh = productManager.objFinder[productManager.clothMeshs[selectID]];
-                                var havefabricMeshs = renderMesh.GetComponent<MeshRenderer>();
-                                var havefabricMat = havefabricMeshs.materials[k];
+                                var havefabricMat = productManager.objFinder[productManager.clothMeshs[selectID]].GetComponent<MeshRenderer>().materials[k];
                                 selectMaterials.Add(havefabricMat);
                                 selectOldColors.Add(havefabricMat.color);
                             }
@@ -301,12 +297,12 @@ namespace CyneLor.Three.Worker
         public void ResetCloth()
         {
             GameObject go = null;
-            RenderMesh myrm = null;
+            RenderMesh renderMesh = null;
             foreach (var item in productManager.objFinder)
             {
                 go = item.Value;
-                myrm = item.Key;
-                go.GetComponent<MeshRenderer>().materials = myrm.materials;
+                renderMesh = item.Key;
+                go.GetComponent<MeshRenderer>().materials = renderMesh.materials;
             }
 
             foreach (var item in existedProjections)
@@ -327,7 +323,7 @@ namespace CyneLor.Three.Worker
 
             Vector3 scale = Vector3.one;
             
-            float modelScale = transform.localScale.x * transform.parent.transform.localScale.x;
+            float modelScale = transform.localScale.x * transform.parent.localScale.x;
             scale.x = modelScale * width * 0.1f * 0.6f;
             scale.y = modelScale * height * 0.1f * 0.6f;
             scale.z = 0.18f;
@@ -460,8 +456,8 @@ namespace CyneLor.Three.Worker
                 for (int i = 0; i < selectMaterials.Count; i++)
                 {
                     selectMaterials[i].mainTexture = thumb;
-                    selectMaterials[i].color = new Color(1, 1, 1); 
-                    selectOldColors[i] = new Color(1, 1, 1);
+                    selectMaterials[i].color = Color.white; 
+                    selectOldColors[i] = Color.white;
                     selectMaterials[i].SetTextureScale("_MainTex", new Vector2(selectMaterialDatas[i].realuv.x / width, selectMaterialDatas[i].realuv.y / height));
                 }
             }
@@ -477,7 +473,7 @@ namespace CyneLor.Three.Worker
                 for (int i = 0; i < fabricMaterials.Count; i++)
                 {
                     fabricMaterials[i].mainTexture = texture;
-                    fabricMaterials[i].color = new Color(1, 1, 1); 
+                    fabricMaterials[i].color = Color.white; 
                     fabricMaterials[i].SetTextureScale("_MainTex", new Vector2(fabricMaterialDatas[i].realuv.x / width, fabricMaterialDatas[i].realuv.y / height));
                 }
                 interactionEvents?.Invoke(InteractionEvent.EventType.FabricColorChanged, InteractionEvent.ErrorCode.None);
@@ -525,7 +521,7 @@ namespace CyneLor.Three.Worker
         public bool IsPointerOverGameObject(Vector2 screenPosition)
         {
             PointerEventData eventDataCurrentPosition = new PointerEventData(EventSystem.current);
-            eventDataCurrentPosition.position = new Vector2(screenPosition.x, screenPosition.y);
+            eventDataCurrentPosition.position = screenPosition;
             List<RaycastResult> results = new List<RaycastResult>();
             EventSystem.current.RaycastAll(eventDataCurrentPosition, results);
             return results.Count > 0;

@@ -25,7 +25,7 @@ namespace CyneLor.Three.Worker
 
         #endregion
 
-        #region Member Vaule
+        #region Member Value
         private int meshesNumber = int.MaxValue;
         private int completedNumber;
         private Product3dData product3dData;
@@ -130,10 +130,10 @@ namespace CyneLor.Three.Worker
             }
 
             //先加载布料模型
-            Dictionary<string, ClothData>.Enumerator enumerator2 = dataJson.clothDatas.GetEnumerator();
-            while (enumerator2.MoveNext())
+            Dictionary<string, ClothData>.Enumerator clothEnumerator = dataJson.clothDatas.GetEnumerator();
+            while (clothEnumerator.MoveNext())
             {
-                KeyValuePair<string, ClothData> pair = enumerator2.Current;
+                KeyValuePair<string, ClothData> pair = clothEnumerator.Current;
                 Data.RenderMesh renderMesh = new Data.RenderMesh();
                 renderMesh.name = productIdx + "_" + pair.Key;
 
@@ -152,10 +152,10 @@ namespace CyneLor.Three.Worker
             }
 
             //加载配件模型
-            Dictionary<string, ModelData>.Enumerator enumerator1 = dataJson.modelDatas.GetEnumerator();
-            while (enumerator1.MoveNext())
+            Dictionary<string, ModelData>.Enumerator modelEnumerator = dataJson.modelDatas.GetEnumerator();
+            while (modelEnumerator.MoveNext())
             {
-                KeyValuePair<string, ModelData> pair = enumerator1.Current;
+                KeyValuePair<string, ModelData> pair = modelEnumerator.Current;
                 Data.RenderMesh renderMesh = new Data.RenderMesh();
                 renderMesh.name = pair.Key;
                 GameObject obj = new GameObject("ProductObj" + renderMesh.name);
