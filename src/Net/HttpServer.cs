@@ -156,9 +156,9 @@ namespace CyneLor.Net
             {
                 if (actionResult != null)
                 {
-                    string filehead = "file:///" + downloadFilePathAndName;
+                    string fileUrl = "file:///" + downloadFilePathAndName;
                     Logger.debug(TAG, "Download file from url: {0} with result: {1}.", url, downloadFilePathAndName);
-                    WWW www = new WWW(filehead);
+                    WWW www = new WWW(fileUrl);
                     yield return www;
                     if (netError != null || www.error != null)
                     {
@@ -226,9 +226,9 @@ namespace CyneLor.Net
 
             if (File.Exists(downloadFilePathAndName))
             {
-                string filehead = "file:///" + downloadFilePathAndName;
+                string fileUrl = "file:///" + downloadFilePathAndName;
                 Logger.debug(TAG, "Get texture from url: {0} with result: {1}.", url, downloadFilePathAndName);
-                WWW www = new WWW(filehead);
+                WWW www = new WWW(fileUrl);
                 yield return www;
                 if (actionResult != null)
                 {

@@ -39,12 +39,12 @@ namespace CyneLor.Three.Data
                 foreach (var item in jsonClothFabrics)
                 {
                     List<UserFabricData> fabricAry = new List<UserFabricData>();
-                    foreach (JProperty item2 in item.Value)
+                    foreach (JProperty fabricProperty in item.Value)
                     {
-                        UserFabricData fd = UserFabricData.Decode(item2.Value.ToString(),item2.Name);
-                        if (fd != null)
+                        UserFabricData fabricData = UserFabricData.Decode(fabricProperty.Value.ToString(),fabricProperty.Name);
+                        if (fabricData != null)
                         {
-                            fabricAry.Add(fd);
+                            fabricAry.Add(fabricData);
                         }
                     }
                     clothFabrics.Add(item.Key, fabricAry);

@@ -102,10 +102,10 @@ namespace CyneLor.Three.Net
             {
                 if (actionResult != null)
                 {
-                    string filehead = "file:///" + downloadFilePathAndName;
+                    string fileUrl = "file:///" + downloadFilePathAndName;
                     Logger.debug(TAG, "Download file from url: {0} with result: {1}.", url, downloadFilePathAndName);
                     // 让WWW帮我们加载
-                    WWW www = new WWW(filehead);
+                    WWW www = new WWW(fileUrl);
                     // 一定要假装等待一下，让WWW加载完后继续，这是Unity协同的写法
                     yield return www;
 
@@ -167,10 +167,10 @@ namespace CyneLor.Three.Net
 
             if (File.Exists(downloadFilePathAndName))
             {
-                string filehead = "file:///" + downloadFilePathAndName;
+                string fileUrl = "file:///" + downloadFilePathAndName;
                 Logger.debug(TAG, "Get texture from url: {0} with result: {1}.", url,downloadFilePathAndName);
                 // 让WWW帮我们加载
-                WWW www = new WWW(filehead);
+                WWW www = new WWW(fileUrl);
                 // 一定要假装等待一下，让WWW加载完后继续，这是Unity协同的写法
                 yield return www;
 

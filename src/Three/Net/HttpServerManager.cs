@@ -223,7 +223,7 @@ namespace CyneLor.Three.Net
         {
             Logger.debug(TAG, "Sync get text from url: {0}.", url);
 
-            string s = null;
+            string text = null;
             HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
             System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(MyRemoteCertificateValidationCallback);
             req.Method = "GET";
@@ -239,14 +239,14 @@ namespace CyneLor.Three.Net
             try
             {
                 sr = new StreamReader(req.GetResponse().GetResponseStream());
-                s = sr.ReadToEnd();
-                return s;
+                text = sr.ReadToEnd();
+                return text;
             }
             catch (Exception e)
             {
                 Logger.exception(TAG, "Sync get text from url: {0} with error.", e, url);
-                s = "{\"error\":\"SyncGetText Error\",\"message\":\"timeout\"}";
-                return s;
+                text = "{\"error\":\"SyncGetText Error\",\"message\":\"timeout\"}";
+                return text;
             }
             finally
             {
@@ -254,7 +254,7 @@ namespace CyneLor.Three.Net
                     sr.Close();
                 sr = null;
                 req = null;
-                Logger.debug(TAG, "Sync get text from url: {0} with result: {1}.", url, s);
+                Logger.debug(TAG, "Sync get text from url: {0} with result: {1}.", url, text);
             }
         }
     }

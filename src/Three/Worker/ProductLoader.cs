@@ -114,7 +114,7 @@ namespace CyneLor.Three.Worker
             this.objMeshs.Clear();
 
             //设置多层绘制
-            if (dataJson.renderType != global::CyneLor.Three.Data.Product3dData.RenderType.Default)
+            if (dataJson.renderType != Product3dData.RenderType.Default)
             {
                 isTransparent = true;
                 threeD.SetCameraForOIT();
